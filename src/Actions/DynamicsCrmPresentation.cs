@@ -1,11 +1,8 @@
 using System;
-using BelveNex.Core;
-using BelveNex.Plugins.Crm.Actions.CrmAction;
 using BelveNex.Plugins.UI;
 using System.Drawing;
 using BelveNex.Plugins;
 using BelveNex.Plugins.Crm.Constructs;
-using BelveNex.Plugins.Crm.Exceptions;
 using BelveNex.Plugins.Crm.Client;
 
 namespace BelveNex.Plugins.Crm.UI.Actions

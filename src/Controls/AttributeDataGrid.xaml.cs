@@ -1,11 +1,7 @@
 using BelveNex.Plugins.Crm.Actions;
 using BelveNex.Plugins.Crm.Binders.DynamicsCrm;
 using BelveNex.Plugins.Crm.Data;
-using BelveNex.Plugins.Crm.Data.Interfaces;
-using BelveNex.Plugins.Crm.Properties;
 using BelveNex.Plugins.UI.WPF;
-using BelveNex.Plugins.UI.WPF.Utilities;
-using BelveNex.UI;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -47,8 +43,9 @@ namespace BelveNex.Plugins.Crm.UI.Controls
                 DataGridCellInfo cell = dataGrid.SelectedCells[0];
                 // Only the row of the first selected cell is removed, even when several cells or
                 // rows are selected. For the new-row placeholder, cell.Item is not an
-                // AttributeModel, so Remove gets null and nothing is taken out.
-                AttributeData.Remove(cell.Item as AttributeModel);
+                // AttributeModel, so Remove gets null and nothing is taken out. The rows are those
+                // of the grid's source, which the panes set to their binder's attributes.
+                ((IList<AttributeModel>)dataGrid.ItemsSource).Remove(cell.Item as AttributeModel);
             }
         }
 

@@ -27,7 +27,7 @@ namespace BelveNex.Plugins.Crm.UI.Controls
         public ServerControl()
         {
             this.InitializeComponent();    
-            cmbAuthType.ItemsSource = (IEnumerable)Utilities.GetAuthTypes();
+            cmbAuthType.ItemsSource = (IEnumerable)Core.Utilities.GetAuthTypes();
         }
 
         public ActivityPropertyPane ActivePane { get; set; }

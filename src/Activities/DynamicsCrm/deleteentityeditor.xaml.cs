@@ -9,8 +9,6 @@ using BelveNex.Plugins.Crm.UI.Controls;
 using BelveNex.Plugins.Crm.Activities;
 using BelveNex.Plugins.Crm.Activities.DynamicsCrm;
 using BelveNex.Plugins.Crm.Binders.DynamicsCrm;
-using BelveNex.Plugins.Crm.Utilities.DynamicsCrm;
-using BelveNex.Plugins.Crm.Utilities;
 using BelveNex.Resources.Plugins.Crm;
 
 namespace BelveNex.Plugins.Crm.UI.Activities.DynamicsCrm {

@@ -9,8 +9,6 @@ using BelveNex.Plugins.Crm.UI.Controls;
 using BelveNex.Plugins.Crm.Activities;
 using BelveNex.Plugins.Crm.Activities.DynamicsCrm;
 using BelveNex.Plugins.Crm.Binders.DynamicsCrm;
-using BelveNex.Plugins.Crm.Utilities.DynamicsCrm;
-using BelveNex.Plugins.Crm.Utilities;
 using BelveNex.Resources.Plugins.Crm;
 
 namespace BelveNex.Plugins.Crm.UI.Activities.DynamicsCrm {
@@ -23,7 +21,7 @@ namespace BelveNex.Plugins.Crm.UI.Activities.DynamicsCrm {
 		/// <summary>
 		/// Typed view of DataContext; null when the context is not an UploadAttachmentBinder.
 		/// </summary>
-		public UploadAttachmentBinder binder {
+		public UploadAttachmentBinder Binder {
 			get { return this.DataContext as UploadAttachmentBinder; }
 			set { this.DataContext = value; }
 		}
