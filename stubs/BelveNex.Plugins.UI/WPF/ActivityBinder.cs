@@ -2,6 +2,7 @@
 // AML attribute of the same name, and each list property as child elements of that name.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -16,26 +17,16 @@ namespace BelveNex.Plugins.UI.WPF
 
         public virtual void Load(AmlParam param, ActivityPropertyPane pane)
         {
-            foreach (PropertyInfo property in GetType().GetProperties())
+            Read(this, param.Element);
+            foreach (PropertyInfo list in Lists())
             {
-                if (IsValue(property.PropertyType) && property.CanWrite)
+                var rows = (IList)list.GetValue(this);
+                rows.Clear();
+                foreach (XElement element in param.Element.Elements(list.Name))
                 {
-                    XAttribute attribute = param.Element.Attribute(property.Name);
-                    if (attribute != null) property.SetValue(this, Parse(attribute.Value, property.PropertyType));
-                }
-                else if (property.GetValue(this) is IList rows && RowType(property) is Type rowType)
-                {
-                    rows.Clear();
-                    foreach (XElement element in param.Element.Elements(property.Name))
-                    {
-                        object row = Activator.CreateInstance(rowType);
-                        foreach (PropertyInfo column in rowType.GetProperties().Where(p => p.CanWrite && IsValue(p.PropertyType)))
-                        {
-                            XAttribute attribute = element.Attribute(column.Name);
-                            if (attribute != null) column.SetValue(row, Parse(attribute.Value, column.PropertyType));
-                        }
-                        rows.Add(row);
-                    }
+                    object row = Activator.CreateInstance(list.PropertyType.GetGenericArguments()[0]);
+                    Read(row, element);
+                    rows.Add(row);
                 }
             }
             // An empty name tells WPF that every property changed.
@@ -44,38 +35,47 @@ namespace BelveNex.Plugins.UI.WPF
 
         public virtual void Save(AmlParam param, ActivityPropertyPane pane)
         {
-            foreach (PropertyInfo property in GetType().GetProperties())
+            Write(this, param.Element);
+            foreach (PropertyInfo list in Lists())
             {
-                if (IsValue(property.PropertyType) && property.CanWrite)
+                param.Element.Elements(list.Name).Remove();
+                foreach (object row in (IList)list.GetValue(this))
                 {
-                    param.Element.SetAttributeValue(property.Name, property.GetValue(this));
-                }
-                else if (property.GetValue(this) is IList rows && RowType(property) is Type rowType)
-                {
-                    param.Element.Elements(property.Name).Remove();
-                    foreach (object row in rows)
-                    {
-                        param.Element.Add(new XElement(property.Name, rowType.GetProperties()
-                            .Where(p => IsValue(p.PropertyType) && p.GetValue(row) != null)
-                            .Select(p => new XAttribute(p.Name, p.GetValue(row)))));
-                    }
+                    var element = new XElement(list.Name);
+                    Write(row, element);
+                    param.Element.Add(element);
                 }
             }
         }
 
-        private static bool IsValue(Type type)
+        private IEnumerable<PropertyInfo> Lists()
         {
-            return type == typeof(string) || type.IsEnum || type.IsPrimitive;
+            return GetType().GetProperties().Where(p => typeof(IList).IsAssignableFrom(p.PropertyType) && p.PropertyType.IsGenericType);
         }
 
-        private static Type RowType(PropertyInfo property)
+        private static IEnumerable<PropertyInfo> Values(Type type)
         {
-            return property.PropertyType.IsGenericType ? property.PropertyType.GetGenericArguments()[0] : null;
+            return type.GetProperties().Where(p => p.CanWrite
+                && (p.PropertyType == typeof(string) || p.PropertyType.IsEnum || p.PropertyType.IsPrimitive));
         }
 
-        private static object Parse(string text, Type type)
+        private static void Read(object target, XElement element)
         {
-            return type.IsEnum ? Enum.Parse(type, text) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+            foreach (PropertyInfo property in Values(target.GetType()))
+            {
+                XAttribute attribute = element.Attribute(property.Name);
+                if (attribute == null) continue;
+                Type type = property.PropertyType;
+                property.SetValue(target, type.IsEnum ? Enum.Parse(type, attribute.Value)
+                    : Convert.ChangeType(attribute.Value, type, CultureInfo.InvariantCulture));
+            }
+        }
+
+        /// <summary>A null value leaves no attribute.</summary>
+        private static void Write(object source, XElement element)
+        {
+            foreach (PropertyInfo property in Values(source.GetType()))
+                element.SetAttributeValue(property.Name, property.GetValue(source));
         }
     }
 }

@@ -21,15 +21,14 @@ namespace BelveNex.Plugins.UI.WPF.Controls
         public static readonly DependencyProperty IsExpressionBuilderEnabledProperty =
             DependencyProperty.Register("IsExpressionBuilderEnabled", typeof(bool), typeof(TextBox), new FrameworkPropertyMetadata(true));
 
+        private static readonly ControlTemplate ButtonTemplate;
+
         static TextBox()
         {
             // Bound fields reach their binder as they are typed.
             TextProperty.OverrideMetadata(typeof(TextBox), new FrameworkPropertyMetadata(string.Empty,
                 FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, null, null, true, UpdateSourceTrigger.PropertyChanged));
-        }
 
-        public TextBox()
-        {
             var button = new FrameworkElementFactory(typeof(Button));
             button.SetValue(ContentControl.ContentProperty, "...");
             button.SetValue(DockPanel.DockProperty, Dock.Right);
@@ -39,15 +38,19 @@ namespace BelveNex.Plugins.UI.WPF.Controls
                 Converter = new BooleanToVisibilityConverter()
             });
             button.AddHandler(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, new RoutedEventHandler(OnButtonClick));
-            var host = new FrameworkElementFactory(typeof(ScrollViewer), "PART_ContentHost");
             var panel = new FrameworkElementFactory(typeof(DockPanel));
             panel.AppendChild(button);
-            panel.AppendChild(host);
+            panel.AppendChild(new FrameworkElementFactory(typeof(ScrollViewer), "PART_ContentHost"));
             var border = new FrameworkElementFactory(typeof(Border));
             border.SetValue(Border.BorderThicknessProperty, new TemplateBindingExtension(BorderThicknessProperty));
             border.SetValue(Border.BorderBrushProperty, new TemplateBindingExtension(BorderBrushProperty));
             border.AppendChild(panel);
-            Template = new ControlTemplate(typeof(TextBox)) { VisualTree = border };
+            ButtonTemplate = new ControlTemplate(typeof(TextBox)) { VisualTree = border };
+        }
+
+        public TextBox()
+        {
+            Template = ButtonTemplate;
         }
 
         public bool IsExpressionBuilderEnabled
@@ -60,11 +63,12 @@ namespace BelveNex.Plugins.UI.WPF.Controls
 
         public event RoutedEventHandler ButtonClick;
 
-        private void OnButtonClick(object sender, RoutedEventArgs e)
+        private static void OnButtonClick(object sender, RoutedEventArgs e)
         {
+            var textBox = (TextBox)((FrameworkElement)sender).TemplatedParent;
             var args = new FileBrowserButtonClickedEventArgs();
-            FileBrowserButtonClicked?.Invoke(this, args);
-            if (!args.Handled) ButtonClick?.Invoke(this, new RoutedEventArgs());
+            textBox.FileBrowserButtonClicked?.Invoke(textBox, args);
+            if (!args.Handled) textBox.ButtonClick?.Invoke(textBox, new RoutedEventArgs());
         }
     }
 
