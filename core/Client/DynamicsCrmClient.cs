@@ -54,8 +54,9 @@ namespace BelveNex.Plugins.Crm.Client
             string uri = server.OrganizationUri;
             if (server.AutoDiscover && !Discover().OrganizationNames.TryGetValue(server.OrganizationName ?? string.Empty, out uri))
                 throw new InvalidOperationException("The organization '" + server.OrganizationName + "' was not found.");
-            Get(uri.TrimEnd('/') + "/api/data/v9.0/WhoAmI");
-            organizationUri = uri.TrimEnd('/');
+            uri = uri.TrimEnd('/');
+            Get(uri + "/api/data/v9.0/WhoAmI");
+            organizationUri = uri;
         }
 
         public override List<ItemConstruct> GetAllMetadatas(string entityLogicalName)
