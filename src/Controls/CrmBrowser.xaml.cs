@@ -124,6 +124,7 @@ namespace BelveNex.Plugins.Crm.UI.Controls
             }
             reg.SetValue("Height", this.Height);
             reg.SetValue("Width", this.Width);
+            reg.Close();
         }
 
         /// <summary>
@@ -139,6 +140,7 @@ namespace BelveNex.Plugins.Crm.UI.Controls
             }
             object height = reg.GetValue("Height");
             object width = reg.GetValue("Width");
+            reg.Close();
             if (height != null && width != null)
             {
                 double h = Convert.ToDouble(height.ToString());
@@ -164,6 +166,7 @@ namespace BelveNex.Plugins.Crm.UI.Controls
             {
                 cboConnections.Items.Add(name);
             }
+            reg.Close();
         }
 
         /// <summary>
@@ -274,6 +277,7 @@ namespace BelveNex.Plugins.Crm.UI.Controls
                  tagline = (String)reg.GetValue("Tagline");
             else
                 tagline = String.Empty;
+            reg.Close();
             // The tagline is stored encrypted, except that an empty or whitespace value is stored
             // and returned as is. A missing value reads as an empty string.
             if (!String.IsNullOrWhiteSpace(tagline)) 
@@ -293,6 +297,7 @@ namespace BelveNex.Plugins.Crm.UI.Controls
             if (!String.IsNullOrWhiteSpace(tagline)) 
                 tagline = ActivityPane.Encrypt(tagline);
             reg.SetValue("Tagline", tagline);
+            reg.Close();
         }
 
         private void ChangeColumnState(Boolean enabled)
@@ -504,6 +509,7 @@ namespace BelveNex.Plugins.Crm.UI.Controls
             RegistryKey reg = Registry.CurrentUser.OpenSubKey(InfoManager.GetCRMConnectionRegistryPath() + cboConnections.Text);
             if (reg != null)
             {
+                reg.Close();
                 Registry.CurrentUser.DeleteSubKeyTree(InfoManager.GetCRMConnectionRegistryPath() + cboConnections.Text);
             }
             GetSiteNames();
@@ -540,7 +546,10 @@ namespace BelveNex.Plugins.Crm.UI.Controls
                     }
                 }
                 // Raised only after a successful save.
-                BrowserLoadCtrl(this);
+                if (BrowserLoadCtrl != null)
+                {
+                    BrowserLoadCtrl(this);
+                }
             }
 
         }

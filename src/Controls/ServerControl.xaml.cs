@@ -236,7 +236,9 @@ namespace BelveNex.Plugins.Crm.UI.Controls
                 // because its job is to find the endpoints.
                 serverConstruct.AutoDiscover = true;
                 int timeout = 120;
-                int.TryParse(this.txtTimeout.Text, out timeout);
+                int parsed;
+                if (int.TryParse(this.txtTimeout.Text, out parsed))
+                    timeout = parsed;
                 serverConstruct.Timeout = timeout;
                 DiscoverCrmConstruct discoverCrmConstruct = null;
                 using (DynamicsCrmClient dynamicsCrmClient = new DynamicsCrmClient(serverConstruct))
@@ -325,18 +327,18 @@ namespace BelveNex.Plugins.Crm.UI.Controls
         }
 
         /// <summary>
-        /// An empty list means either validation failed or the server call threw. In the second
-        /// case the message has already been shown.
+        /// An empty list means either validation failed, or the timeout or port text or the server
+        /// call threw. In the second case the message has already been shown.
         /// </summary>
         public List<ItemConstruct> GetItems(string entityLogicalName)
         {
             List<ItemConstruct> constructs = new List<ItemConstruct>();
             if (this.Validate())
             {
-                ServerConstruct crmServer = this.GetCrmServer();
                 CrmClient crmClient = null;
                 try
                 {
+                    ServerConstruct crmServer = this.GetCrmServer();
                     crmClient = new DynamicsCrmClient(crmServer);
                     crmClient.Connect();
                     constructs = crmClient.GetAllMetadatas(entityLogicalName);
@@ -344,6 +346,11 @@ namespace BelveNex.Plugins.Crm.UI.Controls
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message);
+                }
+                finally
+                {
+                    if (crmClient != null)
+                        crmClient.Dispose();
                 }
             }
             return constructs;

@@ -306,9 +306,10 @@ namespace BelveNex.Plugins.Crm.UI.Controls
 
                 int timeout = 120;
 
-                // TryParse sets timeout to 0 when the text doesn't parse, so the 120 default is
-                // overwritten. For example, "abc" gives a timeout of 0, not 120.
-                int.TryParse(txtTimeout.Text, out timeout);
+                // Text that doesn't parse keeps the 120 default.
+                int parsed;
+                if (int.TryParse(txtTimeout.Text, out parsed))
+                    timeout = parsed;
 
                 server.Timeout = timeout;
 
@@ -442,12 +443,11 @@ namespace BelveNex.Plugins.Crm.UI.Controls
             // comes back.
             if (this.Validate())
             {
-                ServerConstruct server = GetCrmServer();
-
                 CrmClient client = null;
 
                 try
                 {
+                    ServerConstruct server = GetCrmServer();
                     client = new DynamicsCrmClient(server);
                     client.Connect();
 
@@ -459,9 +459,14 @@ namespace BelveNex.Plugins.Crm.UI.Controls
                 }
                 catch (Exception ex)
                 {
-                    // Connection or metadata errors are shown to the user and an empty list is
-                    // returned.
+                    // Timeout or port text, connection or metadata errors are shown to the user and
+                    // an empty list is returned.
                     MessageBox.Show(ex.Message);
+                }
+                finally
+                {
+                    if (client != null)
+                        client.Dispose();
                 }
             }
 
